@@ -30,22 +30,23 @@ public static class Program
     // up, down, left and right as the on-screen arrows give them; swipe DX DY as a mouse drag.
     public static bool Command(Level level, string line)
     {
-        string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        string command = line.Trim();
+        string[] words = command.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         float dx = 0f;
         float dy = 0f;
-        if (line.Trim() == "up")
+        if (command == "up")
         {
             level.player.MoveUp();
         }
-        else if (line.Trim() == "down")
+        else if (command == "down")
         {
             level.player.MoveDown();
         }
-        else if (line.Trim() == "left")
+        else if (command == "left")
         {
             level.player.MoveLeft();
         }
-        else if (line.Trim() == "right")
+        else if (command == "right")
         {
             level.player.MoveRight();
         }

@@ -154,8 +154,6 @@ namespace UnityEngine
         public string tag => gameObject.tag;
 
         public T GetComponent<T>() where T : Component => gameObject.GetComponent<T>();
-
-        public T GetComponentInChildren<T>() where T : Component => gameObject.GetComponentInChildren<T>();
     }
 
     public class MonoBehaviour : Component
