@@ -13,7 +13,7 @@ public class GameStateManager : MonoBehaviour
 
     void Start()
     {
-        PlayerMovement[] allPlayers = FindObjectsOfType<PlayerMovement>() as PlayerMovement[];
+        PlayerMovement[] allPlayers = FindObjectsOfType<PlayerMovement>();
         for (int i = 0; i < allPlayers.Length; ++i)
         {
             allPlayers[i].HandleLevelStarted();

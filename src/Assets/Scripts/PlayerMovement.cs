@@ -204,7 +204,7 @@ public class PlayerMovement : MonoBehaviour
 
         float moveSpeedRandom = moveSpeed + (Random.value * moveSpeedVariance);
 
-        GameObject scrapeSoundInstance = Instantiate(scrapeSound, movePivot, Quaternion.identity) as GameObject;
+        GameObject scrapeSoundInstance = Instantiate(scrapeSound, movePivot, Quaternion.identity);
         AudioSource scrapeSoundSource = scrapeSoundInstance.GetComponent<AudioSource>();
         scrapeSoundSource.pitch = scrapeSoundSource.pitch * (moveSpeedRandom / moveSpeed);
 
@@ -222,19 +222,19 @@ public class PlayerMovement : MonoBehaviour
         transform.position = RotateAroundPivot(startPos, movePivot, Quaternion.AngleAxis(90f, moveAxis));
         transform.rotation = Quaternion.AngleAxis(90f, moveAxis) * startRot;
 
-        GameObject hitSoundInstance = Instantiate(hitSound, movePivot, Quaternion.identity) as GameObject;
+        GameObject hitSoundInstance = Instantiate(hitSound, movePivot, Quaternion.identity);
         AudioSource hitSoundSource = hitSoundInstance.GetComponent<AudioSource>();
         hitSoundSource.pitch = hitSoundSource.pitch * (moveSpeedRandom / moveSpeed);
 
         SnapObject();
 
-        WorldButton[] allButtons = FindObjectsOfType<WorldButton>() as WorldButton[];
+        WorldButton[] allButtons = FindObjectsOfType<WorldButton>();
         for (int i = 0; i < allButtons.Length; ++i)
         {
             allButtons[i].HandlePlayerMoved();
         }
 
-        RotatorBlock[] allRotators = FindObjectsOfType<RotatorBlock>() as RotatorBlock[];
+        RotatorBlock[] allRotators = FindObjectsOfType<RotatorBlock>();
         for (int i = 0; i < allRotators.Length; ++i)
         {
             allRotators[i].HandlePlayerMoved();
@@ -298,7 +298,7 @@ public class PlayerMovement : MonoBehaviour
 
         bool loggedSuccess = false;
 
-        GameObject goalSoundInstance = Instantiate(goalSound, transform.position, transform.rotation) as GameObject;
+        GameObject goalSoundInstance = Instantiate(goalSound, transform.position, transform.rotation);
         goalSoundInstance.transform.parent = transform;
         AudioSource goalSoundSource = goalSoundInstance.GetComponentInChildren<AudioSource>();
 
@@ -546,7 +546,7 @@ public class PlayerMovement : MonoBehaviour
 
     System.Collections.IEnumerator ResetObject()
     {
-        Trapdoor[] allTrapdoors = FindObjectsOfType<Trapdoor>() as Trapdoor[];
+        Trapdoor[] allTrapdoors = FindObjectsOfType<Trapdoor>();
         for (int i = 0; i < allTrapdoors.Length; ++i)
         {
             allTrapdoors[i].HandlePlayerFell();
