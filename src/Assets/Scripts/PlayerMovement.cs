@@ -64,13 +64,7 @@ public class PlayerMovement : MonoBehaviour
                 float dotZ = Vector3.Dot(diffPos, Vector3.up);
                 float dotNegZ = Vector3.Dot(diffPos, Vector3.down);
 
-                float maxDot = Mathf.Max(new float[]
-                {
-                    dotX,
-                    dotNegX,
-                    dotZ,
-                    dotNegZ
-                });
+                float maxDot = Mathf.Max(dotX, dotNegX, dotZ, dotNegZ);
 
                 if (Mathf.Approximately(dotX, maxDot))
                 {
