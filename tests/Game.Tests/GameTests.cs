@@ -6,7 +6,7 @@ using Xunit;
 // The stand-in engine's state is static: one test at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// One test a job of shared/JOBS.md, through the example's level and the stand-in's frames.
+// The game's rules, played on the example's level through the stand-in's frames.
 public class GameTests
 {
     const string AtStart = "block (0,0,0) (0,1,0), trapdoor open";
